@@ -1,0 +1,26 @@
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Toolkit.Mvvm.ComponentModel;
+using Microsoft.Toolkit.Mvvm.DependencyInjection;
+using System.Runtime.CompilerServices;
+
+namespace ToolWear.ViewModels
+{
+    public class ViewModelBase : ObservableRecipient
+    {
+        /// <summary>
+        /// Broadcast messages by type
+        /// </summary>
+        /// <typeparam name="T"></typeparam>
+        /// <param name="propertyName"></param>
+        /// <param name="oldValue"></param>
+        /// <param name="newValue"></param>
+        public void RaisePropertyChanged<T>(string propertyName, T oldValue = default(T), T newValue = default(T), bool broadcast = false)
+        {
+            OnPropertyChanged(propertyName);
+            if(broadcast)
+            {
+                Broadcast<T>(oldValue, newValue, propertyName);
+            }
+        }
+    }
+}
