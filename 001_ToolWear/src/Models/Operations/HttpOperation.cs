@@ -103,6 +103,8 @@ namespace ToolWear.Models.Operations
         private HttpClient CreateClient(Dictionary<string, string> reqHeader)
         {
             var httpClient = new HttpClient();
+            var baseUrl = Environment.GetEnvironmentVariable("TOOLWEAR_API_URL") ?? BASE_URL;
+            if (baseUrl != "") httpClient.BaseAddress = new Uri(baseUrl.TrimEnd('/') + "/");
             httpClient.DefaultRequestHeaders.Add("ZUMO-API-VERSION", "2.0.0");
             httpClient.DefaultRequestHeaders.Add("Accept", "application/json");
             httpClient.DefaultRequestHeaders.Add("apiKey", API_KEY);
