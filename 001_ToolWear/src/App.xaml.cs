@@ -8,7 +8,7 @@ using ToolWear.Text;
 using ToolWear.Helpers;
 using ToolWear.Views.Pages;
 using ToolWear.ViewModels;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ToolWear
 {
-    [XamlFilePath("Views/Pages/SettingsPage.xaml")]
     public partial class SettingsPage : ContentPage
     {
         public SettingsPage()

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.DependencyInjection;
 using ToolWear.ViewModels;
 using Xamarin.Forms;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using ToolWear.Views.Pages;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.DependencyInjection;
 using Xamarin.Forms;
 using Plugin.Media;
 using Plugin.Media.Abstractions;

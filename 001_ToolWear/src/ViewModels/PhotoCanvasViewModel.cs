@@ -222,7 +222,7 @@ namespace ToolWear.ViewModels
             {
                 this.MmPerPixel = UnitsHelper.InchesToMm(distance / distanceInPixels);
             }
-            else if (this.UOM == Models.Entities.UnitsOfMeasurement.MILLIMETERS)
+            else if (this.UOM == Models.Entities.UnitsOfMeasurement.MM)
             {
                 this.MmPerPixel = distance / distanceInPixels;
             }
@@ -318,7 +318,7 @@ namespace ToolWear.ViewModels
                 double? distance = 0;
                 switch (this.UOM)
                 {
-                    case Models.Entities.UnitsOfMeasurement.MILLIMETERS:
+                    case Models.Entities.UnitsOfMeasurement.MM:
                         distance = this.DistanceMm;
                         break;
                     case Models.Entities.UnitsOfMeasurement.INCHES:

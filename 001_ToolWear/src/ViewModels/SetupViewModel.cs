@@ -1,4 +1,4 @@
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.DependencyInjection;
 using ToolWear.Views.Pages;
 using Xamarin.Forms;
 

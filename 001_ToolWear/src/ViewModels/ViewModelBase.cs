@@ -1,12 +1,21 @@
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.DependencyInjection;
 using System.Runtime.CompilerServices;
 
 namespace ToolWear.ViewModels
 {
     public class ViewModelBase : ObservableRecipient
     {
+        /// <summary>
+        /// Raises PropertyChanged for the named property, with no broadcast.
+        /// </summary>
+        /// <param name="propertyName"></param>
+        public void RaisePropertyChanged(string propertyName)
+        {
+            OnPropertyChanged(propertyName);
+        }
+
         /// <summary>
         /// Broadcast messages by type
         /// </summary>

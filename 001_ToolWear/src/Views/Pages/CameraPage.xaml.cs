@@ -4,11 +4,11 @@ using SkiaSharp;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Xamarin.Forms.Xaml;
 using ToolWear.Helpers;
 using ToolWear.Models.Entities;
-using Microsoft.Toolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.DependencyInjection;
 
 namespace ToolWear.Views.Pages
 {

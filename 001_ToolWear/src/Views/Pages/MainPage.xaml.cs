@@ -3,6 +3,7 @@ using Acr.UserDialogs;
 using ToolWear.Helpers;
 using ToolWear.ViewModels;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace ToolWear.Views.Pages
