@@ -42,12 +42,13 @@ namespace ToolWear.Helpers
         }
 
         /// <summary>
-        /// Encode() with no arguments writes PNG. File.Create overwrites any existing file, but the
-        /// data folder must already exist.
+        /// Encode() with no arguments writes PNG. File.Create overwrites any existing file, and the
+        /// data folder is created when missing.
         /// </summary>
         public static async Task SaveImageToLocalStorage(SKImage image, string filename)
         {
             string localPath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), DataFolder), filename);
+            Directory.CreateDirectory(Path.GetDirectoryName(localPath));
 
             using (FileStream fileStream = File.Create(localPath))
             {
