@@ -7,14 +7,14 @@ namespace ToolWear.Tests
     public class MeasureTests
     {
         [Theory]
-        [InlineData(UnitsOfMeasurement.MM, 1.5, "1.50000 mm")]
-        [InlineData(UnitsOfMeasurement.MM, 1.0, "1.00000 mm")]
-        [InlineData(UnitsOfMeasurement.MM, 0.25, "250.00 μm")]
-        [InlineData(UnitsOfMeasurement.INCHES, 0.25, "0.25000 inches")]
-        public void DistanceTextFollowsTheUnit(UnitsOfMeasurement uom, double distance, string expected)
+        [InlineData("MM", 1.5, "1.50000 mm")]
+        [InlineData("MM", 1.0, "1.00000 mm")]
+        [InlineData("MM", 0.25, "250.00 μm")]
+        [InlineData("INCHES", 0.25, "0.25000 inches")]
+        public void DistanceTextFollowsTheUnit(string uom, double distance, string expected)
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            Assert.Equal(expected, new Measure { UOM = uom, Distance = distance }.ToString());
+            Assert.Equal(expected, new Measure { UOM = (UnitsOfMeasurement)System.Enum.Parse(typeof(UnitsOfMeasurement), uom), Distance = distance }.ToString());
         }
 
         [Fact]
