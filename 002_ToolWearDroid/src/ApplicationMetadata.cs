@@ -1,0 +1,29 @@
+namespace ToolWear.Droid
+{
+    using Android.Content.PM;
+    using ToolWear.Interfaces;
+
+    /// <summary>
+    /// The app's version from its package info (versionName and versionCode of the manifest).
+    /// </summary>
+    public class ApplicationMetadata : IApplicationMetadata
+    {
+        public string VersionNumber => Info.VersionName;
+
+        public string BuildNumber => Info.LongVersionCode.ToString();
+
+        /// <summary>
+        /// For example "1.0 (1)".
+        /// </summary>
+        public string VersionDisplayName => $"{this.VersionNumber} ({this.BuildNumber})";
+
+        private static PackageInfo Info
+        {
+            get
+            {
+                var context = Android.App.Application.Context;
+                return context.PackageManager.GetPackageInfo(context.PackageName, 0);
+            }
+        }
+    }
+}
