@@ -1,13 +1,14 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using StandInDevice = Android.App.StandInDevice;
 using Xamarin.Forms;
 using Xunit;
+using StandInDevice = Android.App.StandInDevice;
 
 namespace ToolWear.Tests
 {
@@ -18,17 +19,13 @@ namespace ToolWear.Tests
     /// </summary>
     public sealed class Phone
     {
-        private static readonly Dictionary<MethodBase, int> ParentBlocks = new Dictionary<MethodBase, int>();
+        private static readonly ConcurrentDictionary<MethodBase, int> ParentBlocks = new ConcurrentDictionary<MethodBase, int>();
         private static bool child;
         private static int childBlock;
         private static int childBlocksSeen;
         private static string childRoot;
-        private readonly Queue<string> answers = new Queue<string>();
+        private readonly ConcurrentQueue<string> answers = new ConcurrentQueue<string>();
         private readonly StringBuilder output = new StringBuilder();
-
-        private Phone()
-        {
-        }
 
         /// <summary>
         /// All lines the phone wrote so far: pages shown, dialogs, toasts, intents.
@@ -50,7 +47,7 @@ namespace ToolWear.Tests
         public Page Page => this.OnMain(Top);
 
         /// <summary>
-        /// Child process entry: args are test type, test method, block index, data root.
+        /// Child process entry: test type, test method, block index, data root.
         /// </summary>
         public static int Main(string[] args)
         {
@@ -76,9 +73,8 @@ namespace ToolWear.Tests
         public static string NewRoot() => child ? childRoot : Directory.CreateTempSubdirectory("toolwear-").FullName;
 
         /// <summary>
-        /// Starts the app on a device with this root in a child process and runs the block there.
-        /// Answers are queued before the start; settings are device settings (environment
-        /// variables) of the child. Fails the test when the child fails.
+        /// Starts the app on a device with this root in a child process and runs the block there;
+        /// answers are queued before the start, settings are the child's environment variables.
         /// </summary>
         public static void Run(string root, Action<Phone> block, string[] answers = null, IDictionary<string, string> settings = null)
         {
@@ -93,19 +89,13 @@ namespace ToolWear.Tests
             }
 
             MethodBase test = new StackTrace().GetFrames().Select(f => f.GetMethod()).First(m => m.IsDefined(typeof(FactAttribute)));
-            int index;
-            lock (ParentBlocks)
+            int index = ParentBlocks.AddOrUpdate(test, 0, (_, i) => i + 1);
+            var start = new ProcessStartInfo("dotnet", new[] { "exec", typeof(Phone).Assembly.Location, test.DeclaringType.FullName, test.Name, index.ToString(), root })
             {
-                ParentBlocks.TryGetValue(test, out index);
-                ParentBlocks[test] = index + 1;
-            }
-
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (string arg in new[] { "exec", typeof(Phone).Assembly.Location, test.DeclaringType.FullName, test.Name, index.ToString(), root })
-            {
-                start.ArgumentList.Add(arg);
-            }
-
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
             start.Environment["ANDROID_STANDIN_ROOT"] = root;
             foreach (KeyValuePair<string, string> setting in settings ?? new Dictionary<string, string>())
             {
@@ -122,22 +112,13 @@ namespace ToolWear.Tests
             }
 
             process.WaitForExit();
-            if (process.ExitCode != 0)
-            {
-                Assert.Fail($"App start {index} of {test.Name} failed ({process.ExitCode}):\n{stdout.Result}\n{error.Result}");
-            }
+            Assert.True(process.ExitCode == 0, $"App start {index} of {test.Name} failed ({process.ExitCode}):\n{stdout.Result}\n{error.Result}");
         }
 
         /// <summary>
         /// Queues the user's answers to the next dialogs, one line each.
         /// </summary>
-        public void Answer(params string[] lines)
-        {
-            lock (this.answers)
-            {
-                lines.ToList().ForEach(this.answers.Enqueue);
-            }
-        }
+        public void Answer(params string[] lines) => lines.ToList().ForEach(this.answers.Enqueue);
 
         /// <summary>
         /// Waits until the app's threads are idle.
@@ -187,15 +168,9 @@ namespace ToolWear.Tests
         public void Tap(string text)
         {
             Button button = this.Find<Button>(b => b.Text == text && Shown(b));
-            if (button != null)
-            {
-                this.Tap(button);
-                return;
-            }
-
             ToolbarItem item = this.OnMain(() => Top().ToolbarItems.FirstOrDefault(t => t.Text == text));
-            Assert.True(item != null, $"No button '{text}' on {this.Page}:\n{this.Output}");
-            this.OnMain(((IMenuItemController)item).Activate);
+            Assert.True(button != null || item != null, $"No button '{text}' on the page:\n{this.Output}");
+            this.OnMain(button != null ? ((IButtonController)button).SendClicked : ((IMenuItemController)item).Activate);
         }
 
         /// <summary>
@@ -216,7 +191,7 @@ namespace ToolWear.Tests
         }
 
         private static bool Shown(Element element) =>
-            element == null || element is Page || (element is VisualElement v && v.IsVisible && Shown(element.Parent));
+            element is Page || (element is VisualElement v && v.IsVisible && Shown(element.Parent));
 
         private static void RunHere(Action<Phone> block, string[] answers)
         {
@@ -224,6 +199,7 @@ namespace ToolWear.Tests
             phone.Answer(answers ?? new string[0]);
             Console.SetIn(new AnswerReader(phone));
             Console.SetOut(new TeeWriter(Console.Out, phone));
+            int exitCode = 0;
             try
             {
                 StandInDevice.Launch(typeof(Droid.MainActivity).Assembly);
@@ -233,52 +209,36 @@ namespace ToolWear.Tests
             catch (Exception e)
             {
                 Console.Error.WriteLine(e);
-                Console.Out.Flush();
-                Environment.Exit(1);
+                exitCode = 1;
             }
 
             Console.Out.Flush();
-            Environment.Exit(0);
+            Environment.Exit(exitCode);
         }
 
         /// <summary>
         /// Standard input of the phone: the queued answers, then the end.
         /// </summary>
-        private sealed class AnswerReader : TextReader
+        private sealed class AnswerReader(Phone phone) : TextReader
         {
-            private readonly Phone phone;
-
-            public AnswerReader(Phone phone) => this.phone = phone;
-
-            public override string ReadLine()
-            {
-                lock (this.phone.answers)
-                {
-                    return this.phone.answers.Count > 0 ? this.phone.answers.Dequeue() : null;
-                }
-            }
+            public override string ReadLine() => phone.answers.TryDequeue(out string line) ? line : null;
         }
 
         /// <summary>
         /// Standard output of the phone: written through and kept for Output.
         /// </summary>
-        private sealed class TeeWriter : TextWriter
+        private sealed class TeeWriter(TextWriter inner, Phone phone) : TextWriter
         {
-            private readonly TextWriter inner;
-            private readonly Phone phone;
-
-            public TeeWriter(TextWriter inner, Phone phone) => (this.inner, this.phone) = (inner, phone);
-
-            public override Encoding Encoding => this.inner.Encoding;
+            public override Encoding Encoding => inner.Encoding;
 
             public override void Write(char value) => this.Write(value.ToString());
 
             public override void Write(string value)
             {
-                this.inner.Write(value);
-                lock (this.phone.output)
+                inner.Write(value);
+                lock (phone.output)
                 {
-                    this.phone.output.Append(value);
+                    phone.output.Append(value);
                 }
             }
         }

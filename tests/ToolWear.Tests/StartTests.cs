@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using ToolWear.ViewModels;
 using ToolWear.Views.Pages;
 using Xamarin.Forms;
@@ -36,8 +37,7 @@ namespace ToolWear.Tests
             });
             Phone.Run(root, phone =>
             {
-                Assert.IsType<MainPage>(phone.Page);
-                Assert.DoesNotContain("InfoPage", phone.Output);
+                Assert.Equal(new[] { "page: LoadingPage", "page: Wear gauge" }, phone.Output.Split('\n').Where(l => l.StartsWith("page:")));
             });
         }
 
