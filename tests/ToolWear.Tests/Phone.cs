@@ -13,19 +13,18 @@ using StandInDevice = Android.App.StandInDevice;
 namespace ToolWear.Tests
 {
     /// <summary>
-    /// Test harness: each Run block starts the app in a fresh child process of this test assembly,
-    /// on the stand-in device, as the launcher does, and drives it as a user would. See
-    /// notes/HARNESS.md.
+    /// Test harness: each Run block starts the app as the launcher does, in a fresh child process
+    /// of this assembly, and drives it as a user would (notes/HARNESS.md).
     /// </summary>
     public sealed class Phone
     {
-        private static readonly ConcurrentDictionary<MethodBase, int> ParentBlocks = new ConcurrentDictionary<MethodBase, int>();
+        private static readonly ConcurrentDictionary<MethodBase, int> ParentBlocks = new();
         private static bool child;
         private static int childBlock;
         private static int childBlocksSeen;
         private static string childRoot;
-        private readonly ConcurrentQueue<string> answers = new ConcurrentQueue<string>();
-        private readonly StringBuilder output = new StringBuilder();
+        private readonly ConcurrentQueue<string> answers = new();
+        private readonly StringBuilder output = new();
 
         /// <summary>
         /// All lines the phone wrote so far: pages shown, dialogs, toasts, intents.
@@ -42,7 +41,7 @@ namespace ToolWear.Tests
         }
 
         /// <summary>
-        /// The page on screen: the top modal page, else the main page (inside navigation pages).
+        /// The page on screen (the top modal page first).
         /// </summary>
         public Page Page => this.OnMain(Top);
 
@@ -92,18 +91,16 @@ namespace ToolWear.Tests
             int index = ParentBlocks.AddOrUpdate(test, 0, (_, i) => i + 1);
             var start = new ProcessStartInfo("dotnet", new[] { "exec", typeof(Phone).Assembly.Location, test.DeclaringType.FullName, test.Name, index.ToString(), root })
             {
-                RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
             start.Environment["ANDROID_STANDIN_ROOT"] = root;
-            foreach (KeyValuePair<string, string> setting in settings ?? new Dictionary<string, string>())
+            foreach (var setting in settings ?? new Dictionary<string, string>())
             {
                 start.Environment[setting.Key] = setting.Value;
             }
 
             using Process process = Process.Start(start);
-            process.StandardInput.Close();
             var error = process.StandardError.ReadToEndAsync();
             var stdout = process.StandardOutput.ReadToEndAsync();
             if (!process.WaitForExit(120_000))
@@ -112,7 +109,7 @@ namespace ToolWear.Tests
             }
 
             process.WaitForExit();
-            Assert.True(process.ExitCode == 0, $"App start {index} of {test.Name} failed ({process.ExitCode}):\n{stdout.Result}\n{error.Result}");
+            Assert.True(process.ExitCode == 0, $"App start {index} failed ({process.ExitCode}):\n{stdout.Result}\n{error.Result}");
         }
 
         /// <summary>
@@ -126,7 +123,7 @@ namespace ToolWear.Tests
         public void WaitForIdle() => StandInDevice.WaitForIdle();
 
         /// <summary>
-        /// Runs the action on the main thread, then waits for idle.
+        /// Runs the action on the main thread, waits for idle.
         /// </summary>
         public void OnMain(Action action) => this.OnMain(() =>
         {
@@ -135,10 +132,15 @@ namespace ToolWear.Tests
         });
 
         /// <summary>
-        /// Runs the function on the main thread, waits for idle, and returns its result.
+        /// Runs the function on the main thread, waits for idle, returns its result.
         /// </summary>
         public T OnMain<T>(Func<T> function)
         {
+            if (!Device.IsInvokeRequired)
+            {
+                return function();
+            }
+
             T result = default;
             Exception error = null;
             Device.BeginInvokeOnMainThread(() =>
@@ -169,7 +171,7 @@ namespace ToolWear.Tests
         {
             Button button = this.Find<Button>(b => b.Text == text && Shown(b));
             ToolbarItem item = this.OnMain(() => Top().ToolbarItems.FirstOrDefault(t => t.Text == text));
-            Assert.True(button != null || item != null, $"No button '{text}' on the page:\n{this.Output}");
+            Assert.True(button != null || item != null, $"No button '{text}':\n{this.Output}");
             this.OnMain(button != null ? ((IButtonController)button).SendClicked : ((IMenuItemController)item).Activate);
         }
 
