@@ -8,8 +8,14 @@ namespace ToolWear.Droid
     /// </summary>
     public class ApplicationMetadata : IApplicationMetadata
     {
+        /// <summary>
+        /// The versionName, e.g. "1.0".
+        /// </summary>
         public string VersionNumber => Info.VersionName;
 
+        /// <summary>
+        /// The versionCode, e.g. "1".
+        /// </summary>
         public string BuildNumber => Info.LongVersionCode.ToString();
 
         /// <summary>

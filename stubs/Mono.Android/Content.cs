@@ -16,8 +16,6 @@ namespace Android.Content
     /// </summary>
     public abstract class Context : Java.Lang.Object
     {
-        public virtual Context ApplicationContext => App.Application.Context;
-
         public virtual string PackageName => this.PackageManager.Manifest.Attribute("package").Value;
 
         public virtual PackageManager PackageManager { get; } = new PackageManager();
@@ -108,7 +106,6 @@ namespace Android.Content.PM
 
             return new PackageInfo
             {
-                PackageName = packageName,
                 VersionName = this.Manifest.Attribute(AndroidNs + "versionName")?.Value,
                 LongVersionCode = long.Parse(this.Manifest.Attribute(AndroidNs + "versionCode")?.Value ?? "0")
             };
@@ -139,8 +136,6 @@ namespace Android.Content.PM
     /// </summary>
     public class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; set; }
-
         public string VersionName { get; set; }
 
         public long LongVersionCode { get; set; }
@@ -192,8 +187,6 @@ namespace Android.App
 
         public string Icon { get; set; }
 
-        public string Theme { get; set; }
-
         public bool MainLauncher { get; set; }
     }
 
@@ -218,13 +211,7 @@ namespace Android.App
     /// </summary>
     public class Activity : Context
     {
-        public Application Application { get; private set; }
-
-        internal void Create(Application application)
-        {
-            this.Application = application;
-            this.OnCreate(null);
-        }
+        internal void Create() => this.OnCreate(null);
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {

@@ -44,7 +44,7 @@ namespace Android.App
                 // .NET's LocalApplicationData is the app's files folder, as on Xamarin.Android.
                 System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", app.FilesDir.AbsolutePath);
                 var activity = (Activity)Activator.CreateInstance(launcher);
-                activity.Create(app);
+                activity.Create();
             });
         }
 

@@ -38,12 +38,6 @@ namespace Java.Lang
         }
 
         public int IntValue() => this.value;
-
-        public override bool Equals(object obj) => obj is Integer other && other.value == this.value;
-
-        public override int GetHashCode() => this.value;
-
-        public override string ToString() => this.value.ToString();
     }
 
     /// <summary>

@@ -18,7 +18,6 @@ namespace Android.OS
         private Looper()
         {
             this.Queue = new MessageQueue();
-            this.Thread = System.Threading.Thread.CurrentThread;
         }
 
         /// <summary>
@@ -27,8 +26,6 @@ namespace Android.OS
         public static Looper MainLooper { get; private set; }
 
         public MessageQueue Queue { get; }
-
-        public Thread Thread { get; }
 
         /// <summary>
         /// True when no looper of the process has a message to run or is running one.
@@ -101,9 +98,7 @@ namespace Android.OS
             }
         }
 
-        public void Quit() => this.Queue.Quit(false);
-
-        public void QuitSafely() => this.Queue.Quit(true);
+        public void QuitSafely() => this.Queue.QuitSafely();
     }
 
     /// <summary>
@@ -166,16 +161,14 @@ namespace Android.OS
             }
         }
 
-        internal void Quit(bool safely)
+        /// <summary>
+        /// Ends the loop once the messages already posted have run.
+        /// </summary>
+        internal void QuitSafely()
         {
             lock (this.messages)
             {
                 this.quitting = true;
-                if (!safely)
-                {
-                    this.messages.Clear();
-                }
-
                 Monitor.PulseAll(this.messages);
             }
         }
