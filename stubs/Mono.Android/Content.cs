@@ -22,6 +22,13 @@ namespace Android.Content
 
         public virtual ContentResolver ContentResolver { get; } = new ContentResolver();
 
+        public const string CameraService = "camera";
+
+        /// <summary>
+        /// The system service of that name: the camera manager, else null.
+        /// </summary>
+        public virtual Java.Lang.Object GetSystemService(string name) => name == CameraService ? new Hardware.Camera2.CameraManager() : null;
+
         /// <summary>
         /// The app's private folder, data/data/&lt;package&gt; under the device's root.
         /// </summary>
@@ -244,5 +251,13 @@ namespace Android.Views
         public ViewGroup(Context context) : base(context)
         {
         }
+
+        private readonly System.Collections.Generic.List<View> children = new System.Collections.Generic.List<View>();
+
+        public int ChildCount => this.children.Count;
+
+        public void AddView(View child) => this.children.Add(child);
+
+        public View GetChildAt(int index) => this.children[index];
     }
 }

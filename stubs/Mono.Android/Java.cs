@@ -74,6 +74,13 @@ namespace Java.Lang
         {
         }
     }
+
+    public class IllegalStateException : Exception
+    {
+        public IllegalStateException(string message = null) : base(message)
+        {
+        }
+    }
 }
 
 namespace Java.IO

@@ -1,11 +1,13 @@
 // Stand-in for Xam.Plugin.Media (Plugin.Media), which is not served. It is the phone's gallery
 // picker: PickPhotoAsync reads the chosen file's path as a line from standard input and returns that
 // file; no input returns null, as when the user backs out. The device has a camera unless the
-// setting ANDROID_STANDIN_CAMERA is "none".
+// setting ANDROID_STANDIN_CAMERA is "none"; its picture is the image file that the setting
+// ANDROID_STANDIN_CAMERA_IMAGE names, else a plain grey frame.
 using System;
 using System.IO;
 using System.Threading.Tasks;
 using Plugin.Media.Abstractions;
+using SkiaSharp;
 
 namespace Plugin.Media
 {
@@ -41,9 +43,35 @@ namespace Plugin.Media
             return Task.FromResult(string.IsNullOrEmpty(path) || !File.Exists(path) ? null : new MediaFile(path));
         }
 
+        /// <summary>
+        /// Takes the camera's picture and stores it as IMG_&lt;time&gt;.jpg in the album (the
+        /// options' Directory) under Pictures of the device's shared storage.
+        /// </summary>
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
         {
-            throw new NotImplementedException();
+            if (!this.IsCameraAvailable)
+            {
+                throw new NotSupportedException("No camera available");
+            }
+
+            string root = Environment.GetEnvironmentVariable("ANDROID_STANDIN_ROOT") ?? Path.Combine(Path.GetTempPath(), "android-standin");
+            string album = Directory.CreateDirectory(Path.Combine(root, "sdcard", "Pictures", options.Directory ?? "")).FullName;
+            string path = Path.Combine(album, $"IMG_{DateTime.Now:yyyyMMdd_HHmmss}.jpg");
+            string picture = Environment.GetEnvironmentVariable("ANDROID_STANDIN_CAMERA_IMAGE");
+            if (picture != null)
+            {
+                File.Copy(picture, path, true);
+            }
+            else
+            {
+                using (var grey = new SKBitmap(1600, 1200))
+                {
+                    grey.Erase(new SKColor(128, 128, 128));
+                    File.WriteAllBytes(path, grey.Encode(SKEncodedImageFormat.Jpeg, 90).ToArray());
+                }
+            }
+
+            return Task.FromResult(new MediaFile(path));
         }
     }
 }
