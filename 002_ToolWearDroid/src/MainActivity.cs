@@ -27,6 +27,7 @@ namespace ToolWear.Droid
             DependencyService.Register<ILocalize, Localize>();
             DependencyService.Register<IApplicationMetadata, ApplicationMetadata>();
             DependencyService.Register<IPhotoHelper, AndroidPhotoHelper>();
+            DependencyService.Register<ISendEmail, SendEmail>();
 
             this.LoadApplication(new App());
         }

@@ -43,8 +43,7 @@ namespace Android.Content
         /// </summary>
         public virtual void StartActivity(Intent intent)
         {
-            string extras = string.Join(", ", intent.Extras.Select(e => $"{e.Key}={e.Value}"));
-            Console.Out.WriteLine($"intent: action={intent.Action} data={intent.Data} type={intent.Type} extras={{{extras}}}");
+            Console.Out.WriteLine($"intent: {intent}");
         }
 
         private static Java.IO.File Folder(string path)
@@ -57,9 +56,17 @@ namespace Android.Content
     /// <summary>
     /// An operation to perform: action, data, type and extras.
     /// </summary>
-    public class Intent : Java.Lang.Object
+    public class Intent : Java.Lang.Object, IParcelable
     {
         public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionSend = "android.intent.action.SEND";
+        public const string ActionChooser = "android.intent.action.CHOOSER";
+        public const string ExtraEmail = "android.intent.extra.EMAIL";
+        public const string ExtraSubject = "android.intent.extra.SUBJECT";
+        public const string ExtraText = "android.intent.extra.TEXT";
+        public const string ExtraStream = "android.intent.extra.STREAM";
+        public const string ExtraIntent = "android.intent.extra.INTENT";
+        public const string ExtraTitle = "android.intent.extra.TITLE";
 
         public Intent(string action, Net.Uri uri = null)
         {
@@ -88,6 +95,38 @@ namespace Android.Content
         {
             this.Extras[name] = value;
             return this;
+        }
+
+        public Intent PutExtra(string name, string[] value)
+        {
+            this.Extras[name] = value;
+            return this;
+        }
+
+        public Intent PutExtra(string name, IParcelable value)
+        {
+            this.Extras[name] = value;
+            return this;
+        }
+
+        /// <summary>
+        /// An intent that lets the user pick the app that handles <paramref name="target"/>.
+        /// </summary>
+        public static Intent CreateChooser(Intent target, string title) =>
+            new Intent(ActionChooser).PutExtra(ExtraIntent, target).PutExtra(ExtraTitle, title);
+
+        /// <summary>
+        /// Action, data, type and extras (string arrays in brackets, an inner intent in braces).
+        /// </summary>
+        public override string ToString()
+        {
+            string extras = string.Join(", ", this.Extras.Select(e => $"{e.Key}=" + e.Value switch
+            {
+                string[] values => $"[{string.Join(", ", values)}]",
+                Intent inner => $"{{{inner}}}",
+                var value => value
+            }));
+            return $"action={this.Action} data={this.Data} type={this.Type} extras={{{extras}}}";
         }
     }
 }

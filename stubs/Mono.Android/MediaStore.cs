@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android's media store: content URIs, the content resolver with the device's
-// media provider (images land in the shared storage under the device's root), MIME types and the
-// media scanner. Kept apart so the save-image work can complete it.
+// media provider (images land in the shared storage under the device's root; each row added is
+// written as a "media:" line on standard output, as the gallery would list it), MIME types and the
+// media scanner.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +13,7 @@ namespace Android.Net
     /// <summary>
     /// An immutable URI.
     /// </summary>
-    public sealed class Uri : Java.Lang.Object
+    public sealed class Uri : Java.Lang.Object, OS.IParcelable
     {
         private readonly string text;
 
@@ -22,6 +23,11 @@ namespace Android.Net
         }
 
         public static Uri Parse(string uriString) => new Uri(uriString);
+
+        /// <summary>
+        /// The file:// URI of the file.
+        /// </summary>
+        public static Uri FromFile(Java.IO.File file) => new Uri(new System.Uri(file.AbsolutePath).AbsoluteUri);
 
         public override string ToString() => this.text;
 
@@ -99,6 +105,7 @@ namespace Android.Content
             {
                 var uri = Net.Uri.Parse($"{table}/{++lastId}");
                 Rows[uri] = path;
+                Console.Out.WriteLine($"media: {uri} {path}");
                 return uri;
             }
         }

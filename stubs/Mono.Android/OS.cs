@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android's Android.OS: loopers and handlers (the main thread and background
-// threads with their message queues), the platform version, bundles and the shared storage folders.
+// threads with their message queues), the platform version, bundles, parcelables and the shared
+// storage folders.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -306,6 +307,13 @@ namespace Android.OS
     }
 
     /// <summary>
+    /// An object that can be put into an intent or a bundle.
+    /// </summary>
+    public interface IParcelable
+    {
+    }
+
+    /// <summary>
     /// Saved activity state; the stand-in device starts activities without any.
     /// </summary>
     public class Bundle : Java.Lang.Object
@@ -322,7 +330,10 @@ namespace Android.OS
         public static Java.IO.File ExternalStorageDirectory =>
             new Java.IO.File(System.IO.Path.Combine(App.StandInDevice.Root, "sdcard"));
 
+        /// <summary>
+        /// A standard folder of the shared storage; every device has them.
+        /// </summary>
         public static Java.IO.File GetExternalStoragePublicDirectory(string type) =>
-            new Java.IO.File(ExternalStorageDirectory, type);
+            new Java.IO.File(System.IO.Directory.CreateDirectory(System.IO.Path.Combine(ExternalStorageDirectory.AbsolutePath, type)).FullName);
     }
 }

@@ -25,16 +25,35 @@ namespace SkiaSharp.Views.Forms
         /// <summary>The size of the last painted surface; empty until the view is laid out.</summary>
         public SKSize CanvasSize { get; private set; }
 
-        /// <summary>Paints now, if the view has a size; asked during a paint, paints again after it.</summary>
+        /// <summary>
+        /// Asks for a paint on the main thread's next turn (now without a platform), as the platform
+        /// draws a view once a frame: asks before that paint, or during it, give one more paint.
+        /// </summary>
         public void InvalidateSurface()
         {
-            // A handler's own change (PropertyChanged) asks again mid-paint: repaint once it is done.
-            this.pending = true;
-            if (this.painting)
+            if (this.pending)
             {
                 return;
             }
 
+            this.pending = true;
+            if (this.painting)
+            {
+                return; // a handler's own change (PropertyChanged): the running paint repaints
+            }
+
+            try
+            {
+                Device.BeginInvokeOnMainThread(this.PaintPending);
+            }
+            catch (InvalidOperationException)
+            {
+                this.PaintPending(); // no platform has set Device.PlatformServices
+            }
+        }
+
+        void PaintPending()
+        {
             this.painting = true;
             try
             {

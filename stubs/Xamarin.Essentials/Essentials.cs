@@ -1,10 +1,12 @@
 // Stand-in for the Android build of Xamarin.Essentials 1.8.1, whose served reference build only
 // throws. Same type and member signatures as the served package for the members the app calls:
 // secure storage (a file in the app's data folder), the main display (the stand-in screen), the
-// launcher (an intent to view the URL) and runtime permissions (the user grants them).
+// launcher (an intent to view the URL) and runtime permissions (the user grants them, unless the
+// setting ANDROID_STANDIN_DENIED names them).
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Android.App;
@@ -149,11 +151,14 @@ namespace Xamarin.Essentials
         }
 
         /// <summary>
-        /// An Android runtime permission: the user of the stand-in phone grants every request.
+        /// An Android runtime permission: the user of the stand-in phone grants every request but
+        /// those named in the setting ANDROID_STANDIN_DENIED (a comma list, e.g. "StorageWrite").
         /// </summary>
         public class BasePlatformPermission : BasePermission
         {
-            public override Task<PermissionStatus> RequestAsync() => Task.FromResult(PermissionStatus.Granted);
+            public override Task<PermissionStatus> RequestAsync() => Task.FromResult(
+                (System.Environment.GetEnvironmentVariable("ANDROID_STANDIN_DENIED") ?? "").Split(',').Contains(this.GetType().Name)
+                    ? PermissionStatus.Denied : PermissionStatus.Granted);
         }
 
         public class Camera : BasePlatformPermission

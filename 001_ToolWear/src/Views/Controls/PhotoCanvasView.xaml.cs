@@ -20,6 +20,9 @@ namespace ToolWear.Views.Controls
         //Drawing color for drawings within the tool
         SKColor drawingColor = new SKColor(235, 13, 13);
 
+        //set when a fit has to wait for the canvas size, which the next paint brings
+        bool fitOnPaint;
+
 
         /// <summary>
         /// Create a new photo canvas view
@@ -76,9 +79,10 @@ namespace ToolWear.Views.Controls
             if (!(BindingContext is PhotoCanvasViewModel vm) || vm.Photo == null) return;
 
             //initialize the required values for scaling calculations
+            if (fitOnPaint = canvas.CanvasSize.IsEmpty) return;
             float horScale = canvas.CanvasSize.Width / vm.Photo.Width;
-            // CanvasSize is in pixels and is empty before the first paint, so both ratios are zero
-            // until the view has been laid out.
+            // CanvasSize is in pixels and is empty before the first paint, so the fit waits for
+            // that paint.
             float vertScale = canvas.CanvasSize.Height / vm.Photo.Height;
 
             //use whichever is greater, horizontal scaling or vertical scaling to calculate the image scale
@@ -96,6 +100,7 @@ namespace ToolWear.Views.Controls
         {
             //ensure we have a viewModel
             if (!(BindingContext is PhotoCanvasViewModel vm)) return;
+            if (fitOnPaint) fitImage();
 
             //Clear the canvas if there is no photo
             if (vm.Photo == null)
