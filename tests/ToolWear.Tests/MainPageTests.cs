@@ -40,19 +40,29 @@ namespace ToolWear.Tests
                 using var stored = SKBitmap.Decode(Path.Combine(Files(), "files", "data", "photo.png"));
                 Assert.Equal((300, 200), (stored.Width, stored.Height));
             });
+        }
+
+        [Fact]
+        public void TakeNeedsACameraAndItsPermissions()
+        {
             Phone.Run(Phone.NewRoot(), phone =>
             {
                 Start(phone);
                 phone.Tap("Take");
                 Assert.Contains("alert:  | Camera not available on the device. |", phone.Output);
             }, settings: new Dictionary<string, string> { ["ANDROID_STANDIN_CAMERA"] = "none" });
-            Phone.Run(Phone.NewRoot(), phone =>
+
+            // Storage read counts only below Android 13; a refusal ends silently.
+            foreach (var (sdk, denied, page) in new[] { ("34", "Camera", typeof(MainPage)), ("28", "StorageRead", typeof(MainPage)), ("34", "StorageRead", typeof(CameraPage)) })
             {
-                Start(phone);
-                phone.Tap("Take");
-                Assert.IsType<MainPage>(phone.Page);
-                Assert.DoesNotContain("alert:", phone.Output);
-            }, settings: new Dictionary<string, string> { ["ANDROID_STANDIN_DENIED"] = "Camera" });
+                Phone.Run(Phone.NewRoot(), phone =>
+                {
+                    Start(phone);
+                    phone.Tap("Take");
+                    Assert.IsType(page, phone.Page);
+                    Assert.DoesNotContain("alert:", phone.Output);
+                }, settings: new Dictionary<string, string> { ["ANDROID_STANDIN_SDK"] = sdk, ["ANDROID_STANDIN_DENIED"] = denied });
+            }
         }
 
         [Fact]
@@ -102,9 +112,9 @@ namespace ToolWear.Tests
                 Place(phone, vm.SetPoint2, new Point(120, 180));
                 Assert.True(calibrate.IsEnabled);
 
-                foreach (var (answer, text) in new[] { ("15", "15.00000 mm"), ("0.75", "750.00 μm"), ("abc", "750.00 μm"), (null, "750.00 μm") })
+                foreach (var (answer, text) in new[] { ("15", "15.00000 mm"), ("0.75", "750.00 μm"), ("abc", "750.00 μm"), ("cancel", "750.00 μm") })
                 {
-                    phone.Answer(answer ?? "cancel");
+                    phone.Answer(answer);
                     phone.Tap(calibrate);
                     Assert.EndsWith(": " + text, canvas.DistanceText);
                 }
