@@ -177,13 +177,25 @@ namespace ToolWear.Tests
         [Fact]
         public void ClearImageEmptiesTheCanvasAndDropsThePoints()
         {
-            Phone.Run(Phone.NewRoot(), phone =>
+            string root = Phone.NewRoot();
+            Phone.Run(root, phone =>
             {
                 MainViewModel vm = Ready(phone);
                 phone.Tap(phone.Find<Button>(b => b.Command == vm.ClearImageCommand));
                 PhotoCanvasViewModel canvas = vm.PhotoCanvasViewModel;
                 Assert.True(canvas.Photo == null && canvas.Point1 == null && canvas.Point2 == null);
                 Assert.True(Snapshot(phone).Pixels.All(p => p.Alpha == 0));
+            });
+
+            // Measuring still works at the next start (the stored photo comes back).
+            Phone.Run(root, phone =>
+            {
+                var vm = (MainViewModel)phone.Page.BindingContext;
+                Place(phone, vm.SetPoint1, new Point(60, 100));
+                Place(phone, vm.SetPoint2, new Point(120, 180));
+                phone.Answer("15");
+                phone.Tap(phone.Find<Button>(b => b.Command == vm.CalibrateCommand));
+                Assert.EndsWith(": 15.00000 mm", vm.PhotoCanvasViewModel.DistanceText);
             });
         }
 

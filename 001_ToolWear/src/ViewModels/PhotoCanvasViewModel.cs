@@ -143,13 +143,13 @@ namespace ToolWear.ViewModels
         }
 
         /// <summary>
-        /// Zeroing OriginalImageScale also persists 0. Any distance computed afterwards divides by
-        /// that 0.
+        /// Resetting OriginalImageScale to 1 also persists it, so distances computed afterwards,
+        /// also after the next start, divide by 1.
         /// </summary>
         public void ClearImage()
         {
             this.Photo = null;
-            this.OriginalImageScale = 0;
+            this.OriginalImageScale = 1;
             this.ResetView();
         }
 
