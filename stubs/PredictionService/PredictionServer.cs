@@ -67,7 +67,7 @@ namespace PredictionService
                 {
                     context = this.listener.GetContext();
                 }
-                catch (Exception) when (!this.listener.IsListening)
+                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || !this.listener.IsListening)
                 {
                     return;
                 }
