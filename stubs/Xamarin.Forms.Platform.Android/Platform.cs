@@ -52,7 +52,7 @@ namespace Xamarin.Forms.Platform.Android
             this.application = application;
             application.NavigationProxy.Inner = this;
             application.PropertyChanged += (s, e) => this.Refresh();
-            this.Refresh();
+            this.ShowTop();
         }
 
         IReadOnlyList<Page> INavigation.ModalStack => this.modals;

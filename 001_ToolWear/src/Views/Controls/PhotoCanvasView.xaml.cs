@@ -49,6 +49,9 @@ namespace ToolWear.Views.Controls
 
             //when a property changed, open to the changed property
             vm.PropertyChanged += ViewModelPropertyChanged;
+
+            //a photo set before this view existed, such as the restored one, is fitted at the first paint
+            fitOnPaint = vm.MeasureMode && vm.Photo != null;
         }
 
 
