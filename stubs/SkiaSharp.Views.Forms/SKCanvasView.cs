@@ -26,7 +26,7 @@ namespace SkiaSharp.Views.Forms
         public SKSize CanvasSize { get; private set; }
 
         /// <summary>
-        /// Asks for a paint on the main thread's next turn (now without a platform), as the platform
+        /// Asks for a paint on the main thread's next turn, as the platform
         /// draws a view once a frame: asks before that paint, or during it, give one more paint.
         /// </summary>
         public void InvalidateSurface()
@@ -42,14 +42,7 @@ namespace SkiaSharp.Views.Forms
                 return; // a handler's own change (PropertyChanged): the running paint repaints
             }
 
-            try
-            {
-                Device.BeginInvokeOnMainThread(this.PaintPending);
-            }
-            catch (InvalidOperationException)
-            {
-                this.PaintPending(); // no platform has set Device.PlatformServices
-            }
+            Device.BeginInvokeOnMainThread(this.PaintPending);
         }
 
         void PaintPending()
@@ -71,7 +64,7 @@ namespace SkiaSharp.Views.Forms
 
         void Paint()
         {
-            var scale = this.IgnorePixelScaling ? 1 : Density();
+            var scale = this.IgnorePixelScaling ? 1 : Device.Info.ScalingFactor;
             var info = new SKImageInfo((int)Math.Round(this.Width * scale), (int)Math.Round(this.Height * scale));
             if (info.Width <= 0 || info.Height <= 0)
             {
@@ -93,12 +86,6 @@ namespace SkiaSharp.Views.Forms
         {
             base.OnSizeAllocated(width, height);
             this.InvalidateSurface();
-        }
-
-        static double Density()
-        {
-            try { return Device.Info.ScalingFactor; }
-            catch (InvalidOperationException) { return 1; } // no platform has set Device.Info
         }
     }
 

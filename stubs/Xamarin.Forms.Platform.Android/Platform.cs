@@ -164,7 +164,6 @@ namespace Xamarin.Forms.Platform.Android
             foreach (Page gone in this.rendered.Except(present).ToList())
             {
                 GetRenderer(gone)?.Dispose();
-                SetRenderer(gone, null);
                 this.rendered.Remove(gone);
             }
 
