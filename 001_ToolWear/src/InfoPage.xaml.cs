@@ -29,8 +29,9 @@ namespace ToolWear
             // device's handler instead.
             if (args.Url.StartsWith("file://"))
                 return;
-			await Launcher.TryOpenAsync(args.Url);
+			// Cancelled before the await, while the web view still reads the event's arguments.
 			args.Cancel = true;
+			await Launcher.TryOpenAsync(args.Url);
 		}
 
 		void SkipClicked(object sender, EventArgs e)

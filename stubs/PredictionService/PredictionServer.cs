@@ -80,18 +80,19 @@ namespace PredictionService
                     if (context.Request.HttpMethod == "GET" && path.EndsWith("/tags"))
                     {
                         body = this.Tags();
+                        response.StatusCode = 200;
                     }
                     else if (context.Request.HttpMethod == "POST" && path.EndsWith("/prediction"))
                     {
                         var image = new MemoryStream();
                         context.Request.InputStream.CopyTo(image);
                         body = this.Predict(image.ToArray());
-                        response.StatusCode = 400;
+                        response.StatusCode = body == null ? 400 : 200;
+                        body ??= new { Code = "BadRequestImageFormat", Message = "The body is no image." };
                     }
 
                     if (body != null)
                     {
-                        response.StatusCode = 200;
                         response.ContentType = "application/json";
                         var json = JsonSerializer.SerializeToUtf8Bytes(body);
                         response.OutputStream.Write(json, 0, json.Length);

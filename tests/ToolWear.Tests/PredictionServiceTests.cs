@@ -49,7 +49,7 @@ namespace ToolWear.Tests
                 Assert.Equal(predictions.OrderByDescending(p => p.Probability), predictions);
 
                 var notImage = await new PostPrediction().Predict(new byte[] { 1, 2, 3 });
-                Assert.Equal(ResponseStatus.DeviceError, notImage.Status);
+                Assert.Equal(ResponseStatus.ServerError, notImage.Status);
             }
         }
 

@@ -34,6 +34,14 @@ namespace ToolWear.Tests
 
                 phone.Answer(file);
                 phone.Tap("Pick");
+                foreach (var (button, at) in new[] { (main.SetPoint1, new Point(2, 2)), (main.SetPoint2, new Point(20, 10)) })
+                {
+                    phone.Tap(phone.Find<Button>(b => b.Command == button));
+                    phone.OnMain(() => phone.Find<MR.Gestures.ContentView>().OnDown(new MR.Gestures.DownUpEventArgs(at)));
+                }
+
+                // The boxes around points near the photo's edge are cut to the photo.
+                Assert.Equal(new SKSizeI(40, 30), phone.OnMain(() => main.PhotoCanvasViewModel.CroppedImage?.Info.Size));
                 phone.Tap(phone.Find<Button>(b => b.Command == main.CompareCommand));
 
                 Assert.IsType<WearComparisonPage>(phone.Page);

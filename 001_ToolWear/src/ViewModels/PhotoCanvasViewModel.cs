@@ -420,12 +420,12 @@ namespace ToolWear.ViewModels
                 var c0 = this.Point1.Value.ToSKPoint();
                 var c1 = this.Point2.Value.ToSKPoint();
 
-                // Each point gets a 100×100 px box. The union of the two boxes covers both points.
-                // Boxes that run outside the image depend on how Subset handles them.
+                // Each point gets a 100×100 px box. The union of the two boxes covers both points,
+                // cut to the image, as Subset takes no box that runs outside it.
                 var crop0 = SKRectI.Create((int)c0.X - 50, (int)c0.Y - 50, 100, 100);
                 var crop1 = SKRectI.Create((int)c1.X - 50, (int)c1.Y - 50, 100, 100);
 
-                return image.Subset(SKRectI.Union(crop0, crop1));
+                return image.Subset(SKRectI.Intersect(SKRectI.Union(crop0, crop1), image.Info.Rect));
             }
         }
 

@@ -23,9 +23,10 @@ namespace ToolWear.Models.Operations
             {
                 PredictionWrapper result = null;
 
-                // The status code is not examined here; only whether the body parses to an object
-                // decides the result.
+                // A non-2xx status throws HttpRequestException here, which is reported as
+                // ServerError; only a successful body is parsed.
                 var response = await PostBinaryAsync(_operationUrl, image, "image/jpeg", null, ct);
+                response.EnsureSuccessStatusCode();
 
                 using (var sr = new StreamReader(await response.Content.ReadAsStreamAsync()))
                 {
