@@ -24,9 +24,7 @@ namespace ToolWear.Droid
             intent.PutExtra(Intent.ExtraText, messageBody);
             if (attachment != null)
             {
-                // The shared code's name holds the date, whose '/' a file name cannot have.
-                string name = string.Join("-", attachment.fileName.Split(Path.GetInvalidFileNameChars()));
-                var file = new Java.IO.File(context.CacheDir, name);
+                var file = new Java.IO.File(context.CacheDir, attachment.fileName);
                 File.WriteAllBytes(file.AbsolutePath, attachment.data);
                 intent.PutExtra(Intent.ExtraStream, Android.Net.Uri.FromFile(file));
             }

@@ -52,7 +52,8 @@ namespace ToolWear.Helpers
 
             using (FileStream fileStream = File.Create(localPath))
             {
-                byte[] imageData = image.Encode().ToArray();
+                using SKData data = image.Encode();
+                byte[] imageData = data.ToArray();
                 await fileStream.WriteAsync(imageData, 0, imageData.Count());
             }
         }

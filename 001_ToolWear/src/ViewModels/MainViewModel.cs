@@ -185,7 +185,8 @@ namespace ToolWear.ViewModels
                 {
                     // Encoded at JPEG quality 100, so the e-mailed attachment stays as close as
                     // possible to the on-screen photo.
-                    var photo = SKImage.FromBitmap(this.PhotoCanvasViewModel.Photo).Encode(SKEncodedImageFormat.Jpeg, 100);
+                    using var image = SKImage.FromBitmap(this.PhotoCanvasViewModel.Photo);
+                    using var photo = image.Encode(SKEncodedImageFormat.Jpeg, 100);
 
                     if (photo != null)
                     {
@@ -194,7 +195,7 @@ namespace ToolWear.ViewModels
                         DependencyService.Get<ISendEmail>().ShowEmailComposer(null, null, null, new MailAttachment()
                         {
                             data = attachement,
-                            fileName = $"toolwear-{DateTime.Now.ToString()}.jpg",
+                            fileName = $"toolwear-{DateTime.Now.ToString("yyyyMMdd_HHmmss")}.jpg",
                             mimeType = "image/jpg"
                         });
                     }

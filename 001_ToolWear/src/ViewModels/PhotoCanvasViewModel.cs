@@ -198,9 +198,9 @@ namespace ToolWear.ViewModels
 
         double _originalImageScale = 1;
         /// <summary>
-        /// Every assignment is also written to storage in a fire-and-forget task.
+        /// Every assignment is also written to storage, unawaited, in the order of the assignments.
         /// </summary>
-        private double OriginalImageScale { get => _originalImageScale; set { this.SetProperty(ref _originalImageScale, value); Task.Run(() => { return LocalStorage.SaveObjectToLocalStorage(value, LocalStorage.PhotoZoomFile); }); } }
+        private double OriginalImageScale { get => _originalImageScale; set { this.SetProperty(ref _originalImageScale, value); _ = LocalStorage.SaveObjectToLocalStorage(value, LocalStorage.PhotoZoomFile); } }
 
         double _imageScale = 1;
         public double ImageScale { get => _imageScale; set => SetProperty(ref _imageScale, value); }
@@ -308,7 +308,7 @@ namespace ToolWear.ViewModels
         }
 
         UnitsOfMeasurement _uOM;
-        public UnitsOfMeasurement UOM { get => this._uOM; set { this.SetProperty(ref _uOM, value); Task.Run(() => { return LocalStorage.SaveObjectToLocalStorage(value, LocalStorage.UOMFile); }); } }
+        public UnitsOfMeasurement UOM { get => this._uOM; set { this.SetProperty(ref _uOM, value); _ = LocalStorage.SaveObjectToLocalStorage(value, LocalStorage.UOMFile); } }
 
         public Measure Distance
         {
@@ -367,7 +367,8 @@ namespace ToolWear.ViewModels
 
                 Task.Run(async () =>
                 {
-                    await LocalStorage.SaveImageToLocalStorage(SKImage.FromBitmap(_photo), LocalStorage.PhotoFile);
+                    using var image = SKImage.FromBitmap(_photo);
+                    await LocalStorage.SaveImageToLocalStorage(image, LocalStorage.PhotoFile);
                 });
             }
         }

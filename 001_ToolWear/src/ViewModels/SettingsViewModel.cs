@@ -50,14 +50,14 @@ namespace ToolWear.ViewModels
             FlashCommand = new Command(() =>
             {
                 SetFlashModeAccessories(FlashMode.FLASH);
-                // The save runs off the UI thread and is not awaited, so the checkmark changes
-                // before the file is written and a failed save is not reported.
-                Task.Run(() => LocalStorage.SaveObjectToLocalStorage(FlashMode.FLASH, LocalStorage.FlashModeFile)); 
+                // The save starts here, so saves follow the order of the taps; it is not awaited,
+                // so a failed save is not reported.
+                _ = LocalStorage.SaveObjectToLocalStorage(FlashMode.FLASH, LocalStorage.FlashModeFile);
             });
             TorchCommand = new Command(() => 
             {
                 SetFlashModeAccessories(FlashMode.TORCH);
-                Task.Run(() => LocalStorage.SaveObjectToLocalStorage(FlashMode.TORCH, LocalStorage.FlashModeFile)); 
+                _ = LocalStorage.SaveObjectToLocalStorage(FlashMode.TORCH, LocalStorage.FlashModeFile);
             });
 
             // Each tap builds a new view model and page, so the info pages never keep state
@@ -107,8 +107,14 @@ namespace ToolWear.ViewModels
                 var mode = FlashMode.FLASH;
                 mode = await LocalStorage.LoadObjectFromLocalStorage<FlashMode>(LocalStorage.FlashModeFile);
                 // Accessories are bound to the UI, so they are set back on the main thread after
-                // the background load.
-                Device.BeginInvokeOnMainThread(() => SetFlashModeAccessories(mode));
+                // the background load, unless a tap has marked a mode in the meantime.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    if (flashItem.ItemAccessory == AccessoryType.None && torchItem.ItemAccessory == AccessoryType.None)
+                    {
+                        SetFlashModeAccessories(mode);
+                    }
+                });
             });
         }
 

@@ -23,6 +23,9 @@ namespace ToolWear.Views.Controls
         //set when a fit has to wait for the canvas size, which the next paint brings
         bool fitOnPaint;
 
+        //the viewModel whose property changes this view follows
+        PhotoCanvasViewModel followedViewModel;
+
 
         /// <summary>
         /// Create a new photo canvas view
@@ -40,9 +43,13 @@ namespace ToolWear.Views.Controls
         /// </summary>
         protected override void OnBindingContextChanged()
         {
-            // The handler is added on every binding context change and never removed, so an
-            // earlier view model stays subscribed and still triggers repaints.
+            // The handler is moved from the earlier view model to the new one, so only the
+            // current binding context triggers repaints.
             base.OnBindingContextChanged();
+
+            //stop following the earlier viewModel
+            if (followedViewModel != null) followedViewModel.PropertyChanged -= ViewModelPropertyChanged;
+            followedViewModel = BindingContext as PhotoCanvasViewModel;
 
             //ensure we have a photoCanvasViewModel
             if (!(BindingContext is PhotoCanvasViewModel vm)) return;
@@ -62,8 +69,8 @@ namespace ToolWear.Views.Controls
         /// <param name="e">Event arguments</param>
         private void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // This can be null when the event comes from a view model that is no longer the
-            // binding context; the repaint below still runs.
+            // Only the current binding context is followed, so this is the view model that sent
+            // the event.
             PhotoCanvasViewModel vm = BindingContext as PhotoCanvasViewModel;
 
             //fit image when the photo is changed, but only in measure mode
@@ -247,13 +254,15 @@ namespace ToolWear.Views.Controls
                 paint.PathEffect = SKPathEffect.CreateDash(new float[] { 5f * Convert.ToSingle(Display.Density) / scale, 4 * Convert.ToSingle(Display.Density) / scale }, 0);
                 //calculate the slope for the vertical prediction line
                 float differenceXY = -(point1.X - point2.X) / (point1.Y - point2.Y);
+                //points that share a Y have vertical guides, which no slope gives, so they span the photo height instead
+                float guideX = float.IsInfinity(differenceXY) ? 0 : vm.Photo.Width;
+                float guideY = float.IsInfinity(differenceXY) ? vm.Photo.Height : vm.Photo.Width * differenceXY;
 
                 //draw the prediction lines, extended by the photo width to cover the whole image
-                surface.Canvas.DrawLine(point1.X - vm.Photo.Width, point1.Y - vm.Photo.Width * differenceXY, point1.X + vm.Photo.Width, point1.Y + vm.Photo.Width * differenceXY, paint);
+                surface.Canvas.DrawLine(point1.X - guideX, point1.Y - guideY, point1.X + guideX, point1.Y + guideY, paint);
                 // The guides are perpendicular to the measured line: the slope is -dx/dy, so P1
-                // (0,0) and P2 (10,10) give -1. When the points share a Y the slope becomes
-                // infinite and the guides are not drawable.
-                surface.Canvas.DrawLine(point2.X - vm.Photo.Width, point2.Y - vm.Photo.Width * differenceXY, point2.X + vm.Photo.Width, point2.Y + vm.Photo.Width * differenceXY, paint);
+                // (0,0) and P2 (10,10) give -1.
+                surface.Canvas.DrawLine(point2.X - guideX, point2.Y - guideY, point2.X + guideX, point2.Y + guideY, paint);
             }
         }
 
@@ -293,7 +302,8 @@ namespace ToolWear.Views.Controls
                 string text = vm.DistanceText;
 
                 //get text dimensions
-                SKRect txtBounds = paint.GetTextPath(text, textPosition.X, textPosition.Y).Bounds;
+                using SKPath textPath = paint.GetTextPath(text, textPosition.X, textPosition.Y);
+                SKRect txtBounds = textPath.Bounds;
                 // The path bounds are tight around the glyphs, so the box is grown by 10 dp on
                 // each side as padding.
                 txtBounds.Inflate(new SKSize(10f * Convert.ToSingle(Display.Density) / Scale, 10f * Convert.ToSingle(Display.Density) / Scale));
@@ -384,16 +394,15 @@ namespace ToolWear.Views.Controls
                 //Add watermark
                 AddWaterMark(surface);
 
+                //reset save image status, before the save is awaited, so a repaint in the meantime saves nothing
+                vm.SaveImage = false;
                 //save the image to the library
                 bool storeSuccess = await PhotoHelper.SavePhotoToLibrary(surface.Snapshot());
-                //reset save image status
-                vm.SaveImage = false;
 
                 //was the image stored successfully? Show Toast message accordingly
                 if (storeSuccess)
                 {
-                    // SaveImage is already reset before the toast, so a repaint in the meantime
-                    // will not save a second time.
+                    // SaveImage was reset before the save, so no repaint has saved a second time.
                     Acr.UserDialogs.UserDialogs.Instance.Toast(Text.Text.ImageSaved, TimeSpan.FromSeconds(1));
                 }
                 else
