@@ -175,9 +175,19 @@ namespace Android.Media
         }
 
         /// <summary>
-        /// Connects; the client hears OnMediaScannerConnected.
+        /// Binds the scanner service ("media scanner: connected" on standard output); the client
+        /// hears OnMediaScannerConnected.
         /// </summary>
-        public void Connect() => Task.Run(this.client.OnMediaScannerConnected);
+        public void Connect()
+        {
+            Console.Out.WriteLine("media scanner: connected");
+            Task.Run(this.client.OnMediaScannerConnected);
+        }
+
+        /// <summary>
+        /// Releases the scanner service ("media scanner: disconnected" on standard output).
+        /// </summary>
+        public void Disconnect() => Console.Out.WriteLine("media scanner: disconnected");
 
         /// <summary>
         /// Adds the file to the media store; the client hears OnScanCompleted with its URI.

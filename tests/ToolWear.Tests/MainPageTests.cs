@@ -146,10 +146,13 @@ namespace ToolWear.Tests
                     if (saved)
                     {
                         Assert.Contains($"media: content://media/external/images/media/1 {files[0]}\n", phone.Output);
-                        using SKBitmap file = SKBitmap.Decode(files[0]), screen = Snapshot(phone);
+                        Assert.Equal(sdk == "28", phone.Output.Contains($"media: content://media/external/images/media/1 {files[0]}\nmedia scanner: disconnected\n"));
+                        using SKCodec codec = SKCodec.Create(files[0]);
+                        Assert.Equal(SKEncodedImageFormat.Jpeg, codec.EncodedFormat);
+                        using SKBitmap file = SKBitmap.Decode(codec), screen = Snapshot(phone), jpeg = SKBitmap.Decode(screen.Encode(SKEncodedImageFormat.Jpeg, 100));
                         Assert.Equal(screen.Info.Size, file.Info.Size);
-                        Assert.Equal(Red, file.GetPixel(210, 300));
-                        var watermark = Enumerable.Range(0, file.Height).Where(y => Enumerable.Range(0, file.Width).Any(x => file.GetPixel(x, y) != screen.GetPixel(x, y))).ToList();
+                        Assert.Equal(Red, screen.GetPixel(210, 300));
+                        var watermark = Enumerable.Range(0, file.Height).Where(y => Enumerable.Range(0, file.Width).Any(x => file.GetPixel(x, y) != jpeg.GetPixel(x, y))).ToList();
                         Assert.NotEmpty(watermark);
                         Assert.True(watermark.Min() > file.Height * 0.9, $"watermark from row {watermark.Min()}");
                     }

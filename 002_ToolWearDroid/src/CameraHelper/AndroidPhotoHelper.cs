@@ -92,7 +92,7 @@ namespace ToolWear.Droid.CameraHelper
                     && API_LEVEL < MIN_API_LEVEL_FOR_GRANULAR_PERMISSION)
 					return false;
 
-                var byteArray = image.Encode().ToArray();
+                var byteArray = image.Encode(SKEncodedImageFormat.Jpeg, 100).ToArray();
 
                 var now = DateTime.Now;
 
@@ -161,7 +161,7 @@ namespace ToolWear.Droid.CameraHelper
                     }
                     File file = new File(dir, filename);
                     file.CreateNewFile();
-                    FileOutputStream outputStream = new FileOutputStream(file);
+                    using FileOutputStream outputStream = new FileOutputStream(file);
                     await outputStream.WriteAsync(byteArray);
                     await outputStream.FlushAsync();
                     // Forces the bytes to disk before the media scanner is asked to index the

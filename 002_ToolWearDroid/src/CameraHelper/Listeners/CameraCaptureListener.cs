@@ -52,9 +52,10 @@ namespace ToolWear.Droid.CameraHelper.Listeners
 					{
 						Java.Lang.Integer afState = (Java.Lang.Integer)result.Get(CaptureResult.ControlAfState);
 						// No AF state, or AF inactive, means focus cannot lock here, so capture
-						// right away.
+						// right away, once: the state moves on as in the branches below.
 						if (afState == null || afState.IntValue() == (int)ControlAFState.Inactive)
 						{
+							owner.mState = CameraPage.STATE_PICTURE_TAKEN;
 							owner.CaptureStillPicture();
 						}
 						else if (((int)ControlAFState.FocusedLocked) == (afState).IntValue() ||

@@ -47,7 +47,8 @@ namespace ToolWear.Droid.CameraHelper.Listeners
 
 		public void OnScanCompleted(string path, Android.Net.Uri uri)
 		{
-
+			// The scan is done, so the scanner service is released.
+			mScannerConnection.Disconnect();
 		}
 	}
 }
