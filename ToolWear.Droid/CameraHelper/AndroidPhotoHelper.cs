@@ -50,11 +50,10 @@ namespace ToolWear.Droid.CameraHelper
 		{
 			await CrossMedia.Current.Initialize();
 
-			// Same folder name as IMAGE_SUBDIRECTORY_NAME, so camera shots and saved images end up
-			// in one album.
+			// Camera shots and saved images end up in one album.
 			var options = new StoreCameraMediaOptions
 			{
-				Directory = "Tool Wear",
+				Directory = IMAGE_SUBDIRECTORY_NAME,
 				SaveToAlbum = true
 			};
 

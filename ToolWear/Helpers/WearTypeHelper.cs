@@ -20,7 +20,7 @@ namespace ToolWear.Helpers
         {
             // This type only locates the assembly, which must be the one holding the assets.
             var assembly = typeof(WearTypesViewModel).GetTypeInfo().Assembly;
-            Stream stream = assembly.GetManifestResourceStream("ToolWear.Assets.WearTypes.Descriptions." + descriptionAsset);
+            Stream stream = assembly.GetManifestResourceStream(Constants.WearTypeDescriptionNS + "." + descriptionAsset);
             string jsonDescription = "";
             
             using (var reader = new StreamReader(stream))
@@ -33,7 +33,7 @@ namespace ToolWear.Helpers
 
             foreach (var img in imageAssets)
             {
-                ImageSource ims = ImageSource.FromResource("ToolWear.Assets.WearTypes.Images." + img);
+                ImageSource ims = ImageSource.FromResource(Constants.WearTypeImageNS + "." + img);
                 wearType.Images.Add(ims);
             }
 

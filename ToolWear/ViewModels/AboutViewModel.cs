@@ -66,7 +66,7 @@ namespace ToolWear.ViewModels
             {
                 // Manifest resource names follow the pattern default namespace plus folder path
                 // with dots, so this prefix must follow where the asset folder sits.
-                return "ToolWear.Assets.About." + Text.Text.AboutDocumentFileName;
+                return Constants.AboutDocumentNS + "." + Text.Text.AboutDocumentFileName;
             }
         }
 

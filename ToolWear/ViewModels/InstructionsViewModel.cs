@@ -66,7 +66,7 @@ namespace ToolWear.ViewModels
             {
                 // The prefix must match the embedded resource path, because a moved file changes
                 // its manifest name.
-                return "ToolWear.Assets.Instructions." + Text.Text.InstructionsDocumentFilename;
+                return Constants.InstructionDocumentNS + "." + Text.Text.InstructionsDocumentFilename;
             }
         }
 

@@ -31,7 +31,7 @@ namespace ToolWear.ViewModels
         {
             // The file name comes from localized text, so each language can point at its own terms
             // page.
-            get => $"ToolWear.Assets.Terms.{Text.Text.TermsOfUseFileName}";
+            get => $"{Constants.TermsOfUseNS}.{Text.Text.TermsOfUseFileName}";
         }
     }
 }

@@ -47,7 +47,7 @@ namespace ToolWear.Views.Pages
             // Subscribed on every appearance and removed in OnDisappearing; without that pairing,
             // returning to the page would add another handler and show the calibration hint more
             // than once.
-            MessagingCenter.Subscribe<PhotoCanvasViewModel>(this, "CalibrationMessage", (photoCanvasViewModel) =>
+            MessagingCenter.Subscribe<PhotoCanvasViewModel>(this, Constants.CalibrationMessage, (photoCanvasViewModel) =>
                 {
                     showCalibrationDialog();
                 });
@@ -57,7 +57,7 @@ namespace ToolWear.Views.Pages
         {
             base.OnDisappearing();
 
-            MessagingCenter.Unsubscribe<PhotoCanvasViewModel>(this, "CalibrationMessage");
+            MessagingCenter.Unsubscribe<PhotoCanvasViewModel>(this, Constants.CalibrationMessage);
         }
 
         private void showCalibrationDialog()
