@@ -18,7 +18,6 @@ namespace ToolWear.Droid.CameraHelper
 	using Android.Provider;
 	using Android.Webkit;
     using SkiaSharp;
-    using CameraX = Android.Hardware.Camera2;
     using File = Java.IO.File;
 
 	/// <summary>
@@ -99,10 +98,7 @@ namespace ToolWear.Droid.CameraHelper
                 // name.
                 string filename = $"{now.ToString("yyyyMMdd_HHmmss")}.jpeg";
 
-                string mimeType = null;
-                string extension = "jpeg";
-                if (extension != null)
-                    mimeType = MimeTypeMap.Singleton.GetMimeTypeFromExtension(extension);
+                string mimeType = MimeTypeMap.Singleton.GetMimeTypeFromExtension("jpeg");
 
                 // From Android 10 (Q) the image goes through MediaStore with a relative path
                 // instead of a direct file path.
@@ -151,8 +147,7 @@ namespace ToolWear.Droid.CameraHelper
                     global::Java.IO.File dir = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures);
 
                     // getting the folder of the snapshot.
-                    global::Java.IO.File temp = dir;
-                    dir = new File($"{temp?.ToString()}{Java.IO.File.Separator}{IMAGE_SUBDIRECTORY_NAME}");
+                    dir = new File($"{dir?.ToString()}{Java.IO.File.Separator}{IMAGE_SUBDIRECTORY_NAME}");
                     // check wether the dir exist or not
                     if (!dir.Exists())
                     {

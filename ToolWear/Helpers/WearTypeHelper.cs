@@ -33,13 +33,10 @@ namespace ToolWear.Helpers
 
             foreach (var img in imageAssets)
             {
-                ImageSource ims = ImageSource.FromResource(Constants.WearTypeImageNS + "." + img);
-                wearType.Images.Add(ims);
+                wearType.Images.Add(ImageSource.FromResource(Constants.WearTypeImageNS + "." + img));
             }
 
-            wearType = wearType.Localize();
-
-            return wearType;
+            return wearType.Localize();
         }
 
         /// <summary>

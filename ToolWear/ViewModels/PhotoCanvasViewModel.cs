@@ -161,8 +161,7 @@ namespace ToolWear.ViewModels
         {
             var currentScale = this.ImageScale;
 
-            var scale = this.ImageScale * deltaScale;
-            this.ImageScale = scale;
+            this.ImageScale = this.ImageScale * deltaScale;
 
             var scaleDelta = this.ImageScale - currentScale;
             // This uses the scale before the zoom, so the point is found where it was before this
@@ -439,8 +438,7 @@ namespace ToolWear.ViewModels
 
         private Point ViewToCanvasCoordinates(Point touchPoint, double scale)
         {
-            var p = new Point((touchPoint.X - this.ImagePosition.X) / scale, (touchPoint.Y - this.ImagePosition.Y) / scale);
-            return p;
+            return new Point((touchPoint.X - this.ImagePosition.X) / scale, (touchPoint.Y - this.ImagePosition.Y) / scale);
         }
 
         private Point ScaledToRealCoordinates(Point p)

@@ -58,8 +58,8 @@ namespace ToolWear.Droid.CameraHelper.Listeners
 							owner.mState = CameraPage.STATE_PICTURE_TAKEN;
 							owner.CaptureStillPicture();
 						}
-						else if (((int)ControlAFState.FocusedLocked) == (afState).IntValue() ||
-								(int)ControlAFState.NotFocusedLocked == (afState).IntValue())
+						else if ((int)ControlAFState.FocusedLocked == afState.IntValue() ||
+								(int)ControlAFState.NotFocusedLocked == afState.IntValue())
 						{
 							// CONTROL_AE_STATE can be null on some devices
 							Java.Lang.Integer aeState = (Java.Lang.Integer)result.Get(CaptureResult.ControlAeState);
@@ -101,7 +101,7 @@ namespace ToolWear.Droid.CameraHelper.Listeners
 						Java.Lang.Integer aeState = (Java.Lang.Integer)result.Get(CaptureResult.ControlAeState);
 						// Once AE leaves precapture, or reports nothing, exposure is treated as
 						// ready.
-						if (aeState == null || (int)ControlAEState.Precapture != (aeState).IntValue())
+						if (aeState == null || (int)ControlAEState.Precapture != aeState.IntValue())
 						{
 							owner.mState = CameraPage.STATE_PICTURE_TAKEN;
 							owner.CaptureStillPicture();

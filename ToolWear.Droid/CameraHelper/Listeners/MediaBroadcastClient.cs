@@ -27,15 +27,12 @@ namespace ToolWear.Droid.CameraHelper.Listeners
 			mScannerConnection = new MediaScannerConnection(context, this);
 			mContext = context;
 			mPath = path;
-			(mScannerConnection).Connect();
+			mScannerConnection.Connect();
 		}
 
 		public void OnMediaScannerConnected()
 		{
-			String mimeType = null;
-			var extension = "jpeg";
-			if (extension != null)
-				mimeType = Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(extension);
+			String mimeType = Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension("jpeg");
 			try
 			{
 				// Scanning can start only after the connection is up. Errors are swallowed, so a

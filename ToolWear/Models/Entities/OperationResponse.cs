@@ -3,7 +3,7 @@ namespace ToolWear.Models.Entities
     /// <summary>
     /// Adds the typed payload, which the operations set only alongside Success.
     /// </summary>
-    public class OperationResponse<T                 > : OperationResponse
+    public class OperationResponse<T> : OperationResponse
     {
         public T ResponseObject { get; set; }
     }

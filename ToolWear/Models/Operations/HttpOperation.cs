@@ -112,7 +112,7 @@ namespace ToolWear.Models.Operations
             {
                 foreach (var header in reqHeader)
                 {
-                    httpClient.DefaultRequestHeaders.Add(header.Key.ToString(), header.Value.ToString());
+                    httpClient.DefaultRequestHeaders.Add(header.Key, header.Value);
                 }
             }
 

@@ -253,10 +253,10 @@ namespace ToolWear.Views.Controls
                 //set a dash effect for the prediction lines
                 paint.PathEffect = SKPathEffect.CreateDash(new float[] { 5f * Convert.ToSingle(Display.Density) / scale, 4 * Convert.ToSingle(Display.Density) / scale }, 0);
                 //calculate the slope for the vertical prediction line
-                float differenceXY = -(point1.X - point2.X) / (point1.Y - point2.Y);
+                float slope = -(point1.X - point2.X) / (point1.Y - point2.Y);
                 //points that share a Y have vertical guides, which no slope gives, so they span the photo height instead
-                float guideX = float.IsInfinity(differenceXY) ? 0 : vm.Photo.Width;
-                float guideY = float.IsInfinity(differenceXY) ? vm.Photo.Height : vm.Photo.Width * differenceXY;
+                float guideX = float.IsInfinity(slope) ? 0 : vm.Photo.Width;
+                float guideY = float.IsInfinity(slope) ? vm.Photo.Height : vm.Photo.Width * slope;
 
                 //draw the prediction lines, extended by the photo width to cover the whole image
                 surface.Canvas.DrawLine(point1.X - guideX, point1.Y - guideY, point1.X + guideX, point1.Y + guideY, paint);
@@ -290,10 +290,9 @@ namespace ToolWear.Views.Controls
                 SKPoint ImagePos = vm.ImagePosition.ToSKPoint();
 
                 //convert 16 dp to current device scale
-                float tS = 16f;
                 // At density 3 and scale 0.5 this gives 96 image pixels, which shows as 48 screen
                 // pixels, or 16 dp.
-                paint.TextSize = tS * Convert.ToSingle(Display.Density) / Scale;
+                paint.TextSize = 16f * Convert.ToSingle(Display.Density) / Scale;
 
                 //calculate the position of the text in the top left corner of the visible area
                 SKPoint textPosition = new SKPoint(-ImagePos.X / Scale + 15f * Convert.ToSingle(Display.Density) / Scale, -ImagePos.Y / Scale + 15f * Convert.ToSingle(Display.Density) / Scale + paint.TextSize);
@@ -347,17 +346,16 @@ namespace ToolWear.Views.Controls
                 SKPoint ImagePos = vm.ImagePosition.ToSKPoint();
 
                 //convert 12 dp to current device scale
-                float tS = 12f;
                 // The divide by scale keeps the watermark at 12 dp on screen whatever the zoom.
-                paint.TextSize = tS * Convert.ToSingle(Display.Density) / Scale;
+                paint.TextSize = 12f * Convert.ToSingle(Display.Density) / Scale;
 
                 //canvas local clip bounds
-                SKRect cB = surface.Canvas.LocalClipBounds;
+                SKRect clipBounds = surface.Canvas.LocalClipBounds;
 
                 //calculate the position of the text, based on both local clip bounds and the image position and scale to get the text position to bottom
                 //of the screen, but still aligned with the picture
-                SKPoint textPosition = new SKPoint(-ImagePos.X / Scale + cB.Size.Width * 0.5f - paint.TextSize,
-                    -ImagePos.Y / Scale + cB.Size.Height - paint.TextSize * 2);
+                SKPoint textPosition = new SKPoint(-ImagePos.X / Scale + clipBounds.Size.Width * 0.5f - paint.TextSize,
+                    -ImagePos.Y / Scale + clipBounds.Size.Height - paint.TextSize * 2);
 
                 //text value, easier to remember here than get from text file
                 string text = "Contoso Tool Wear Analyzer";
