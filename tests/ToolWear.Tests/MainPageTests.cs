@@ -16,7 +16,7 @@ using Xunit;
 namespace ToolWear.Tests
 {
     /// <summary>
-    /// The main page's jobs, driven as a user: pick, measure, calibrate, save, mail, clear and the
+    /// The main page, driven as a user: pick, measure, calibrate, save, mail, clear and the
     /// restore at a later start.
     /// </summary>
     public class MainPageTests
